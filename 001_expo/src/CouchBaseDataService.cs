@@ -485,7 +485,7 @@ namespace expo
                     emit(doc["SupplierID"], doc["RetailerID"]);
                 }
             }, mappingVersion.ToString());
-            db.GetView("PRODUCT_BARCODE").SetMap((doc, emit) =>
+            db.GetView("PRODUCTBARCODE").SetMap((doc, emit) =>
             {
                 if (doc.ContainsKey("ObjectType") && doc["ObjectType"].ToString() == "ProductBarcode")
                 {

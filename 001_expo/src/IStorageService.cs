@@ -29,7 +29,7 @@ namespace expo
 
     ICollection<T> LoadAllFromLocalDbAsync<T>(string Key);
 
-    bool DeleteFromLocalDb<T>(string key);
+    bool DeleteFromLocalDb<T>(string key = null);
 
     string GetDeviceId();
 

@@ -10,6 +10,7 @@ using expo.Models;
 
 using Newtonsoft.Json;
 using System.Text;
+using Unity;
 
 namespace expo.Services
 {
@@ -285,7 +286,7 @@ namespace expo.Services
                         var convertedToHttpException= error as HttpRequestException;
                         if (convertedToHttpException != null && 
                             convertedToHttpException.Message != null && 
-                            convertedToHttpException.Message.StartsWith("401"))
+                            convertedToHttpException.Message.Contains("401"))
                         {
                             return true;
                         }

@@ -11,7 +11,7 @@ namespace expo.Utility
         /// <summary>
         /// Every endpoint is built from this base, so changing it moves all calls.
         /// </summary>
-        public static readonly string BaseUrl = "https://api.example/api/";
+        public static readonly string BaseUrl = System.Environment.GetEnvironmentVariable("EXPO_API_URL") ?? "https://api.example/api/";
         public static readonly string LoginAPI = BaseUrl + "Authorisation/Login/";
 
         public static readonly string BaseDataUrl = BaseUrl + "Data/";

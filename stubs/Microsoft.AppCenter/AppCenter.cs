@@ -1,0 +1,20 @@
+// Plain stand-in for the Microsoft App Center analytics and crash service (not served here): does nothing.
+using System;
+
+namespace Microsoft.AppCenter
+{
+    public static class AppCenter
+    {
+        public static void Start(string appSecret, params Type[] services) { }
+    }
+}
+
+namespace Microsoft.AppCenter.Analytics
+{
+    public class Analytics { }
+}
+
+namespace Microsoft.AppCenter.Crashes
+{
+    public class Crashes { }
+}
