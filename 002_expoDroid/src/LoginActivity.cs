@@ -10,6 +10,7 @@ using expo.Models;
 using expo.Services;
 using System.Linq;
 using System.Threading.Tasks;
+using Unity;
 
 namespace expo.Droid
 {
@@ -236,14 +237,14 @@ namespace expo.Droid
                     return DisplayError(Messages.loginSystemError);
 
                 // The checks run in a fixed order and the first match wins. A result carrying both
-                // EventClosed and LoginFailed shows only "Event is closed now".
+                // EventClosed and InValid shows only "Event is closed now".
                 if (result.Messages.Any(m => m == ValidationMessage.EventClosed))
                     return DisplayError("Event is closed now");
 
-                if (result.Messages.Any(m => m == ValidationMessage.LoginFailed))
+                if (result.Messages.Any(m => m == ValidationMessage.InValid))
                     return DisplayError(Messages.loginBadDetails);
 
-                if (result.Messages.Any(m => m == ValidationMessage.UserInactive))
+                if (result.Messages.Any(m => m == ValidationMessage.NotActivated))
                     return DisplayError(Messages.loginNotActive);
 
                 if (result.isValid() && result.NeedsDataRefresh)
@@ -253,9 +254,9 @@ namespace expo.Droid
                     Task.Run(() => serviceOnline.getAllDatafiles().ConfigureAwait(false));
                 }
 
-                // A device that is not active gets the terms screen. This check does not return,
+                // A user yet to accept the terms gets the terms screen. This check does not return,
                 // so the dashboard may also start below when the result is valid.
-                if (result.Messages.Any(m => m == ValidationMessage.DeviceNotActive))
+                if (result.Messages.Any(m => m == ValidationMessage.NotAcceptedTermsConditions))
                 {
                     var intentTerms = new Intent(this, typeof(expo.Droid.Activities.TermsAndConditionsActivity));
                     StartActivity(intentTerms);

@@ -12,14 +12,12 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Calligraphy;
-using expo.CustomViews;
 using expo.Droid.Adapters;
 using expo.Droid.Helpers;
 using expo.Models;
 using expo.Services;
 using Unity;
 using Console = System.Console;
-using Notification = expo.Models.Notification;
 using Android.Support.V7.Widget;
 using ZXing.Mobile;
 

@@ -327,9 +327,9 @@ namespace expo.Droid.Activities
 					enableSavebutton(false);
 				}
 				// Whatever the null or empty check decided, the button ends up set by the order
-				// status: enabled for any status other than N.
+				// status: enabled for any status other than Unqualified.
 				var result = OrderSupport.getOrderStatus(this.orderLines);
-				var pcsSelected = result != OfferStatus.N;
+				var pcsSelected = result != OfferStatus.Unqualified;
 				this.enableSavebutton(pcsSelected);
 			});
 		}

@@ -8,7 +8,6 @@ using Android.OS;
 using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
-using Container;
 using Couchbase.Lite;
 using expo.Droid.Helpers;
 using expo.Models;

@@ -12,7 +12,6 @@ using expo.Models;
 
 using expo.Utility;
 using expo.Droid.Helpers;
-using Container;
 using System.Threading.Tasks;
 using Android.Support.V4.View;
 using Android.Webkit;

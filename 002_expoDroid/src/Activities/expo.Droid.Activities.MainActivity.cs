@@ -6,7 +6,6 @@ using Android.OS;
 using Android.Support.V7.App;
 using Android.Util;
 using Couchbase.Lite;
-using Container;
 using expo.Services;
 using System.Threading.Tasks;
 using Android.Widget;
@@ -58,9 +57,6 @@ namespace expo.Droid.Activities
         StartActivity(new Intent(global::Android.App.Application.Context, typeof(LoginActivity)));
         this.Finish();
       });
-      // Broadcast listeners are added a second time here after being added in OnCreate; depending
-      // on AddBroadcastMessageListeners, this may attach duplicate handlers.
-      BroadcastListeners.AddBroadcastMessageListeners();
     }
   }
 }

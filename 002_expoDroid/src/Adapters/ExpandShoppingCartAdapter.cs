@@ -167,11 +167,11 @@ namespace expo.Droid.Adapters {
             var offerStatus = OrderSupport.getOfferStatus(this.orders);
             var placeOrderBtn = _context.FindViewById<Button>(Resource.Id.PlaceOrder_btn);
 
-            if (offerStatus == OfferStatus.notAvailable) {
+            if (offerStatus == OfferStatus.Unqualified) {
                 placeOrderBtn.Enabled = false;
                 placeOrderBtn.SetBackgroundColor(Helpers.ApplicationExtensions.unqualifiedColor());
             }
-            else if(offerStatus == OfferStatus.qualified) {
+            else if(offerStatus == OfferStatus.Qualified) {
                 placeOrderBtn.Enabled = true;
             }
             else {
@@ -223,11 +223,11 @@ namespace expo.Droid.Adapters {
             // The header colour comes from this offer's status alone: red when not available,
             // green when qualified, otherwise the default selectable background.
             var offerStatus = OrderSupport.getOfferStatus(offerList);
-            if (offerStatus == OfferStatus.notAvailable)
+            if (offerStatus == OfferStatus.Unqualified)
             {
                 view.SetBackgroundColor(Helpers.ApplicationExtensions.unqualifiedColor());
             }
-            else if (offerStatus == OfferStatus.qualified)
+            else if (offerStatus == OfferStatus.Qualified)
             {
                 view.SetBackgroundColor(Helpers.ApplicationExtensions.qualifiedColor());
             }

@@ -9,7 +9,6 @@ using System;
 using expo.Droid.Activities;
 using expo.Droid.Helpers;
 using Android.Support.V7.Widget;
-using SharedSystems.Messengers;
 using expo.Models;
 using expo.Utility;
 using Newtonsoft.Json;

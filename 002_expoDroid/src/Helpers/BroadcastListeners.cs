@@ -1,7 +1,6 @@
 using System;
 using Android.App;
 using expo.Utility;
-using SharedSystems.Messengers;
 using Android.Support.V7.App;
 using Android.Content;
 using Android.Content.Res;
