@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using Android.Host;
 using expo.Services;
+using Xunit;
 
 namespace expo.Tests
 {
@@ -26,7 +28,18 @@ namespace expo.Tests
         public static string Login(string name, string pin, string expect)
         {
             Run("type userName " + name, "type pin " + pin, "tap loginButton");
-            return Device.WaitFor(expect);
+            return Ready(expect);
+        }
+
+        /// <summary>Waits until the screen shows the text with no progress dialog over it.</summary>
+        public static string Ready(string text)
+        {
+            var screen = Device.WaitFor(text, 15000);
+            for (var end = DateTime.UtcNow.AddSeconds(15); screen.Contains("\nprogress ") && DateTime.UtcNow < end; screen = Device.Run("screen"))
+                Device.Run("wait 50");
+            Assert.Contains(text, screen);
+            Assert.DoesNotContain("\nprogress ", screen);
+            return screen;
         }
 
         /// <summary>Runs the commands in turn and returns all they printed.</summary>

@@ -38,14 +38,6 @@ namespace expo.Tests
             return Ready("Tomato soup");
         }
 
-        /// <summary>Waits until the screen shows the text with no progress dialog over it.</summary>
-        static string Ready(string text)
-        {
-            var screen = "";
-            Until(() => (screen = Device.WaitFor(text)).Contains(text) && !screen.Contains("\nprogress "));
-            return screen;
-        }
-
         static string Tap(string target, int times) => Run(Enumerable.Repeat("tap " + target, times).ToArray());
 
         static void Until(Func<bool> done, int ms = 15000)

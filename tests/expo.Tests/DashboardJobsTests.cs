@@ -188,6 +188,14 @@ namespace expo.Tests
             AppDriver.Run("tap orderList 1.1");
             screen = Device.WaitFor("Juice bundle");
             Assert.Contains("toolbar_title TextView \"Zest Juices\"", screen);
+
+            // Back on the zones, a tap opens one cart: back from it returns to the zones.
+            AppDriver.Run("back");
+            Device.WaitFor("Zone C");
+            AppDriver.Run("expand orderList 1", "tap orderList 1.1");
+            Device.WaitFor("Juice bundle");
+            AppDriver.Run("back");
+            Assert.StartsWith("SupplierByZoneActivity", AppDriver.Ready("Zone C"));
         }
 
         [Fact]

@@ -22,21 +22,6 @@ namespace expo.Tests
 
         static T Resolve<T>() => ServiceContainer.Current.Resolve<T>();
 
-        /// <summary>Waits for the screen to show the text and for its progress dialog to close.</summary>
-        static string Settled(string text)
-        {
-            var screen = Device.WaitFor(text);
-            for (var end = DateTime.UtcNow.AddSeconds(10); screen.Contains("\nprogress ") && DateTime.UtcNow < end; screen = Device.Run("screen"))
-                Device.Run("wait 50");
-            return screen;
-        }
-
-        static string LogIn(string name, string pin, string expect)
-        {
-            AppDriver.Run("type userName " + name, "type pin " + pin, "tap loginButton");
-            return Settled(expect);
-        }
-
         [Theory]
         [InlineData("corner", "1111", "tap loginButton", "txt_suppliersAZ TextView \"Suppliers A-Z\"")]
         [InlineData("acme", "1234", "done pin", "txt_supplierMessage TextView \"Welcome Acme Foods\"")]
@@ -78,7 +63,7 @@ namespace expo.Tests
         public void OfflineLoginLetsInTheStoredUserOnlyWithItsPin()
         {
             AppDriver.Launch();
-            LogIn("corner", "1111", "headerLabel");
+            AppDriver.Login("corner", "1111", "headerLabel");
             AppDriver.Run("tap nav_burgerIcon", "menu nav_logout");
             ExpoServer.Current.Stop();
             try
@@ -121,12 +106,12 @@ namespace expo.Tests
         {
             AppDriver.Launch();
             AppDriver.Run("tap helpButton");
-            var help = Settled(HelpText);
+            var help = AppDriver.Ready(HelpText);
             Assert.StartsWith("HelpActivity", help);
             Assert.Contains(HelpText, help);
 
             AppDriver.Run("tap home");
-            LogIn("corner", "1111", "headerLabel");
+            AppDriver.Login("corner", "1111", "headerLabel");
             AppDriver.Run("tap nav_burgerIcon", "menu nav_help");
             help = Device.WaitFor(HelpText);
             Assert.StartsWith("HelpActivity", help);
@@ -158,7 +143,7 @@ namespace expo.Tests
                 ["nav_deliveredorders"] = "MyOrdersActivity", ["nav_help"] = "HelpActivity"
             };
             AppDriver.Launch();
-            LogIn(name, pin, "headerLabel");
+            AppDriver.Login(name, pin, "headerLabel");
             var drawer = AppDriver.Run("tap nav_burgerIcon", "screen").Split('\n').Where(l => l.StartsWith("  nav_")).Select(l => l.Trim().Split(' ')[0]);
             Assert.Equal(items, string.Join(" ", drawer));
 
@@ -166,9 +151,9 @@ namespace expo.Tests
             foreach (var item in items.Split(' ').Where(screens.ContainsKey))
             {
                 AppDriver.Run("tap nav_burgerIcon", "menu " + item);
-                Assert.StartsWith(screens[item], Settled(screens[item]));
+                Assert.StartsWith(screens[item], AppDriver.Ready(screens[item]));
                 AppDriver.Run("back");
-                Assert.StartsWith("DashboardActivity", Settled("DashboardActivity"));
+                Assert.StartsWith("DashboardActivity", AppDriver.Ready("DashboardActivity"));
             }
 
             AppDriver.Run("tap nav_burgerIcon", "menu nav_logout");
@@ -186,7 +171,7 @@ namespace expo.Tests
         {
             AppDriver.Launch();
             if (eventOver) ExpoServer.Current.EventEnd = DateTime.UtcNow.AddSeconds(3);
-            LogIn("corner", "1111", "headerLabel");
+            AppDriver.Login("corner", "1111", "headerLabel");
             try
             {
                 if (eventOver) Thread.Sleep(Math.Max(0, (int)(ExpoServer.Current.EventEnd - DateTime.UtcNow).TotalMilliseconds) + 300);

@@ -41,16 +41,16 @@ namespace expo.Droid.Activities
 
             // get the listview
             expListView = FindViewById<ExpandableListView>(Resource.Id.orderList);
+			// Hook events to expand and collapse groups
+			ClickEvents();
 		}
 
 		protected override void OnResume()
 		{
 			base.OnResume();
 			SetTitle("Suppliers by Zone");
-			// Not awaited. ClickEvents is wired at once, before ordersSummary is set.
+			// Not awaited. ClickEvents is wired in OnCreate, before ordersSummary is set.
 			this.setupScreen().ConfigureAwait(false);
-			// Hook events to expand and collapse groups
-			ClickEvents();
 		}
 
 		public int GetPixelFromDips(float pixels)
@@ -87,7 +87,7 @@ namespace expo.Droid.Activities
 		}
 
 		/// <summary>
-		/// Called on every OnResume, so the handlers are added again each time and stack up.
+		/// Called once from OnCreate, so each tap runs its handler once.
 		/// </summary>
 		private void ClickEvents()
 		{
