@@ -9,17 +9,10 @@ namespace expo.Tests
     [Collection("app")]
     public class DeviceStartTests
     {
-        static string StartApp()
-        {
-            TestSetup.EnsureServer();
-            Device.Start(typeof(expo.Droid.LoginActivity).Assembly);
-            return Device.WaitFor("LoginActivity");
-        }
-
         [Fact]
         public void StartRegistersTheServicesAndOpensLogin()
         {
-            var screen = StartApp();
+            var screen = AppDriver.Launch();
 
             Assert.StartsWith("LoginActivity", screen);
             Assert.Contains("loginButton Button \"Login\"", screen);
@@ -35,7 +28,7 @@ namespace expo.Tests
         [InlineData("corner", "", "Empty Pin")]
         public void EmptyNameOrPinShowsTheBannerWithoutAskingTheServer(string name, string pin, string banner)
         {
-            StartApp();
+            AppDriver.Launch();
             Device.Run("type userName " + name);
             Device.Run("type pin " + pin);
 
