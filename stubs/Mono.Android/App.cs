@@ -55,6 +55,7 @@ namespace Android.App
 
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
         protected internal virtual void OnResume() { }
+        protected internal virtual void OnPause() { }
         protected virtual void OnSaveInstanceState(Bundle outState) { }
         protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         public virtual void OnBackPressed() => Finish();

@@ -168,6 +168,7 @@ namespace Android.Host
                 Log(intent.Action == Intent.ActionView ? "opened " + intent.Data : "no activity for " + intent.Action);
                 return;
             }
+            Top?.OnPause();
             if (Top?.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true) Stack.Remove(Top);
             var activity = (Activity)Activator.CreateInstance(intent.component);
             activity.Intent = intent;
@@ -178,14 +179,16 @@ namespace Android.Host
             activity.OnResume();
         }
 
-        /// <summary>Removes the activity; when it was on top, the one below gets its result, then resumes.</summary>
+        /// <summary>Removes the activity; when it was on top, it pauses and the one below gets its result, then resumes.</summary>
         internal static void Finish(Activity activity)
         {
             int i = Stack.IndexOf(activity);
             if (i < 0) return;
             Stack.RemoveAt(i);
             Dialogs.RemoveAll(d => d.owner == activity);
-            if (i < Stack.Count || Top == null) return;
+            if (i < Stack.Count) return;
+            activity.OnPause();
+            if (Top == null) return;
             if (activity.requestCode >= 0 && activity.caller == Top)
                 Top.OnActivityResult(activity.requestCode, activity.resultCode, activity.resultData);
             Top.OnResume();

@@ -13,7 +13,7 @@ namespace ZXing.Mobile
         public bool UseCustomOverlay { get; set; }
 
         /// <summary>Completes with the scanned code, or null when the person backs out of the scanner.</summary>
-        public Task<Result> Scan()
+        public Task<Result> Scan(MobileBarcodeScanningOptions options)
         {
             var scan = new TaskCompletionSource<Result>();
             Device.Ui(() => Device.Scan = scan);

@@ -176,6 +176,9 @@ namespace expo.Tests
 
             Assert.Contains("txtQty EditText \"0\"", Run("tap btnMinus", "screen"));
             Assert.Contains("txtQty EditText \"1\"", Run("tap btnPlus", "tap btnPlus", "tap btnMinus", "screen"));
+            Run("type txtQty 7", "tap nav_burgerIcon", "menu nav_help");
+            Ready("HelpActivity");
+            Assert.Contains("txtQty EditText \"7\"", Run("back", "wait 300", "screen")); // an edit survives a pause
             Assert.Contains("cs1txt TextView \"0\"", Run("back", "wait 500", "screen")); // back keeps the cart as it was
 
             Run("expand orderList 0", "tap orderList 0.1 ProductQuantity", "type txtQty 10", "tap btnSaveLine");
@@ -218,6 +221,13 @@ namespace expo.Tests
             screen = Ready("ShoppingCartActivity");
             Assert.Contains("toolbar_title TextView \"Acme Foods\"", screen);
             Assert.Contains("costtxt TextView \"70.00\"\ncs1txt TextView \"4\"", Ready("70.00"));
+
+            // A load that fails (the server restarted: the session is gone) is told in an alert.
+            Run("back", "wait 300", "back");
+            ExpoServer.Current.Stop();
+            ExpoServer.Start(TestSetup.ServerUrl, false);
+            Run("tap nav_burgerIcon", "menu nav_unsentorders");
+            Assert.Contains("dialog \"Error\" \"Unable to load Orders\" [Ok]", Ready("MyOrdersActivity"));
         }
 
         [Fact]

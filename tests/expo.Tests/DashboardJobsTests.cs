@@ -154,8 +154,9 @@ namespace expo.Tests
             AppDriver.Run("tap supplierAZRecycler 0");
             screen = Device.WaitFor("Cola mix");
             Assert.Contains("toolbar_title TextView \"Bright Drinks\"", screen);
-            AppDriver.Run("back");
-            screen = Device.WaitFor("SuppliersAZActivity");
+            AppDriver.Run(new[] { "expand orderList 0" }.Concat(Enumerable.Repeat("tap orderList 0.1 ProductPlus", 6)).ToArray());
+            SaveAndSync(); // back on the search, the row shows the new quantity
+            screen = AppDriver.Ready("quantityText TextView \"6\"");
             Assert.Single(Regex.Matches(screen, "supplierText"));
 
             AppDriver.Run("tap clearSearch");
@@ -228,6 +229,8 @@ namespace expo.Tests
             // An order placed now belongs to the chosen store, as the server's store totals show.
             AppDriver.Run("back");
             Device.WaitFor("DashboardActivity");
+            Assert.Contains("  nav_az \"Suppliers A-Z\"", AppDriver.Run("tap nav_burgerIcon", "screen")); // shown again
+            AppDriver.Run("back");
             OpenAcmeCart();
             AppDriver.Run("expand orderList 1", "tap orderList 1.0 ProductPlus");
             SaveAndSync();
@@ -237,6 +240,17 @@ namespace expo.Tests
             screen = Device.WaitFor("euro_price TextView \"11");
             Assert.Contains("txt_my_store_name TextView \"Group Mart South\" | txt_my_store_cases_ordered TextView \"1\" | txt_my_store_cases_free TextView \"0\" | txt_my_store_euro_price TextView \"11.0\"", screen);
             Assert.Contains("txt_my_store_name TextView \"Group Mart North\" | txt_my_store_cases_ordered TextView \"0\"", screen);
+
+            // With the server down the stores can't load, and the screen is not left blocked.
+            AppDriver.Run("back");
+            Device.WaitFor("DashboardActivity");
+            ExpoServer.Current.Stop();
+            try
+            {
+                AppDriver.Run("tap nav_burgerIcon", "menu nav_mystores");
+                Assert.StartsWith("MyStoresActivity", AppDriver.Ready("MyStoresActivity"));
+            }
+            finally { ExpoServer.Start(TestSetup.ServerUrl, false); }
         }
     }
 }

@@ -80,8 +80,7 @@ namespace expo.Droid.Activities
         private void setupMenuVisibility(IMenu menu)
         {
             // A group-owning retailer with no impersonated store sees only My Stores, with the
-            // supplier and order items hidden. Once a store is impersonated, the menu is left as
-            // the layout defines it.
+            // supplier and order items hidden. Once a store is impersonated, they show again.
             if (currentUser.isRetailer && currentUser.isGroupOwner)
             {
                 MyStore impersonatedUser = OrderSupport.getImpersonatedUser();
@@ -98,6 +97,11 @@ namespace expo.Droid.Activities
 
                     return;
                 }
+                menu.FindItem(Resource.Id.nav_az).SetVisible(true);
+                menu.FindItem(Resource.Id.nav_zone).SetVisible(true);
+                menu.FindItem(Resource.Id.nav_sentorders).SetVisible(true);
+                menu.FindItem(Resource.Id.nav_deliveredorders).SetVisible(true);
+                menu.FindItem(Resource.Id.nav_unsentorders).SetVisible(true);
             }
             else
             {
@@ -153,8 +157,7 @@ namespace expo.Droid.Activities
                 drawerLayout = FindViewById<Android.Support.V4.Widget.DrawerLayout>(Resource.Id.drawer_layout);
                 if (drawerLayout != null)
                 {
-                    // This handler is added on every resume with no matching removal, so after
-                    // several resumes one drawer opening runs updateUnreadCount several times.
+                    drawerLayout.DrawerOpened -= DrawerLayout_DrawerOpened;
                     drawerLayout.DrawerOpened += DrawerLayout_DrawerOpened;
                 }
 
@@ -217,6 +220,12 @@ namespace expo.Droid.Activities
                                 IMenuItem unsendingOrdersMenu = navigationMenu.FindItem(Resource.Id.nav_unsendingorders);
                                 unsendingOrdersMenu.SetIcon(Resource.Drawable.alerticon);
                                 unsendingOrdersMenu.SetTitle(msg);
+                            }
+                            else
+                            {
+                                IMenuItem unsendingOrdersMenu = nav.Menu.FindItem(Resource.Id.nav_unsendingorders);
+                                unsendingOrdersMenu.SetIcon(0);
+                                unsendingOrdersMenu.SetTitle("Offline orders");
                             }
                         }
                         catch { }

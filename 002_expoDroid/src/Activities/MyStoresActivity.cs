@@ -50,26 +50,32 @@ namespace expo.Droid.Activities
         async Task setupScreen()
         {
             ProgressDialog dialog = new ProgressDialog(this);
-            // Shows the progress indicator before the service call and hides it only after the
-            // adapter is set.
+            // Shows the progress indicator before the service call and hides it after the
+            // adapter is set, or when the call fails or finds no stores.
             this.setActivityIndicator(true, dialog);
 
-            stores = await service.getMyStoresSummary(currentUser.Id);
-
-            if(stores != null)
+            try
             {
-                // UI work is posted to the main thread because the code after the service await
-                // may continue elsewhere.
-                RunOnUiThread(() =>
-                {
-                    // A new adapter is built each time so the sort order and highlights come from
-                    // the fresh data.
-                    mAdapter = new MyStoreAdapter(this, stores);
-                    mRecyclerView.SetAdapter(mAdapter);
+                stores = await service.getMyStoresSummary(currentUser.Id);
 
-                    mAdapter.NotifyDataSetChanged();
-                    this.setActivityIndicator(false, dialog);
-                });
+                if(stores != null)
+                {
+                    // UI work is posted to the main thread because the code after the service await
+                    // may continue elsewhere.
+                    RunOnUiThread(() =>
+                    {
+                        // A new adapter is built each time so the sort order and highlights come from
+                        // the fresh data.
+                        mAdapter = new MyStoreAdapter(this, stores);
+                        mRecyclerView.SetAdapter(mAdapter);
+
+                        mAdapter.NotifyDataSetChanged();
+                    });
+                }
+            }
+            finally
+            {
+                this.setActivityIndicator(false, dialog);
             }
         }
 

@@ -55,12 +55,15 @@ namespace expo.Droid.Activities
             base.OnResume();
             SetTitle("Edit Quantity");
 
-            // The line to edit is passed in as JSON under "LINE". It is read again on every
-            // resume, so the quantity is reset from the intent each time.
-            var lineString = this.Intent.GetStringExtra("LINE");
-            OrderLine = JsonConvert.DeserializeObject<OrderLine>(lineString);
+            // The line to edit is passed in as JSON under "LINE". It is read on the first resume
+            // only, so an edit survives a pause.
+            if (OrderLine == null)
+            {
+                var lineString = this.Intent.GetStringExtra("LINE");
+                OrderLine = JsonConvert.DeserializeObject<OrderLine>(lineString);
 
-            setupScreen();
+                setupScreen();
+            }
         }
 
         public void setupScreen()
@@ -106,8 +109,7 @@ namespace expo.Droid.Activities
 
         /// <summary>
         /// Keeps quantity in step with typed text. Text that can't be parsed, such as an empty box,
-        /// gives 0 because TryParse sets num to 0 on failure. A typed negative number is stored as
-        /// it is.
+        /// gives 0 because TryParse sets num to 0 on failure. A typed negative number gives 0.
         /// </summary>
         void TxtQty_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -115,7 +117,7 @@ namespace expo.Droid.Activities
 
             if (Int32.TryParse(txtQty.Text, out num))
             {
-                quantity = num;
+                quantity = num < 0 ? 0 : num;
                 return;
             }
 

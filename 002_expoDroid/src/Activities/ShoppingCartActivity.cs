@@ -102,6 +102,8 @@ namespace expo.Droid.Activities
             searchText = FindViewById<EditText>(Resource.Id.txt_search);
             searchText.TextChanged += (sender, e) => SearchtextChanged(e.Text.ToString());
 
+			// Hook events to expand and collapse groups
+			ClickEvents();
         }
 
 		/// <summary>
@@ -112,6 +114,9 @@ namespace expo.Droid.Activities
 		{
 			// Remembered so a search text change redraws the tab that is currently shown.
 			lastSelection = isSeasonal;
+			// Before the first load there is nothing to show; the load applies the filter text.
+			if (orderLines == null)
+				return;
 
 			// With no seasonal lines the tab buttons are hidden, and the list stays on the
 			// non-seasonal lines.
@@ -191,9 +196,6 @@ namespace expo.Droid.Activities
 			saveButton.Click += SaveButton_Click;
 			deleteButton.Click += DeleteButton_Click;
 
-			// Hook events to expand and collapse groups
-			ClickEvents();
-
 			// Fire-and-forget: OnResume returns before the data is loaded.
 			var myAsyncTask = setupScreen();
 		}
@@ -255,7 +257,14 @@ namespace expo.Droid.Activities
 		{
 
 			var message = "Congratulations!, Order saved";
-			if (!await service.SaveOrder(orderLines))
+			try
+			{
+				if (!await service.SaveOrder(orderLines))
+				{
+					message = "Warning, unable to save Order";
+				}
+			}
+			catch (System.Exception)
 			{
 				message = "Warning, unable to save Order";
 			}
@@ -541,7 +550,7 @@ namespace expo.Droid.Activities
                                             BarcodeFormat.EAN_8
                                         }
             };
-            var result = await scanner.Scan();
+            var result = await scanner.Scan(myBarcode);
 			if (result != null)
 			{
 				RunOnUiThread(() =>

@@ -84,21 +84,14 @@ namespace expo.Droid.Activities
         protected override void OnResume()
         {
             base.OnResume();
-            // With search text present, the current adapter is refiltered rather than reloaded, so
-            // the user's filtered view is kept on return from the cart. This relies on mAdapter
-            // already existing from an earlier SetupScreen run.
+            // With search text present, the reloaded list is refiltered, so the user's filtered
+            // view is kept on return from the cart.
             if (inputSearch.Text != string.Empty)
             {
                 clearSearch.Visibility = ViewStates.Visible;
-                mAdapter.Filter.InvokeFilter(inputSearch.Text);
-
             }
-            else
-            {
-                // With no search text, the summary is fetched again so totals and quantities
-                // changed in the cart are shown.
-                SetupScreen().ConfigureAwait(false);
-            }
+            // The summary is fetched again so totals and quantities changed in the cart are shown.
+            SetupScreen().ConfigureAwait(false);
 
             SetTitle("Suppliers A-Z");
  
@@ -200,6 +193,8 @@ namespace expo.Droid.Activities
                     {
                         mAdapter = new SuppliersAdapter(this, OrginalData);
                         mRecyclerView.SetAdapter(mAdapter);
+                        if (inputSearch.Text != string.Empty)
+                            mAdapter.Filter.InvokeFilter(inputSearch.Text);
                         this.InvalidateOptionsMenu();
 
                     // Restores the row the user last opened so that returning from the cart

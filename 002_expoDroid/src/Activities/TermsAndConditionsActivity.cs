@@ -82,12 +82,18 @@ namespace expo.Droid.Activities
         private async Task ShowTerms()
         {
             setActivityIndicator(true);
-            var terms = await serviceOnline.getTermsAndConditions();
-            var conditions = terms;
-            WebView webView = FindViewById<WebView>(Resource.Id.termsOfUse);
-            // The terms are loaded into the WebView as raw HTML text from the service.
-            webView.LoadData(conditions, "text/html", "charset=utf-8");
-            setActivityIndicator(false);
+            try
+            {
+                var terms = await serviceOnline.getTermsAndConditions();
+                var conditions = terms;
+                WebView webView = FindViewById<WebView>(Resource.Id.termsOfUse);
+                // The terms are loaded into the WebView as raw HTML text from the service.
+                webView.LoadData(conditions, "text/html", "charset=utf-8");
+            }
+            finally
+            {
+                setActivityIndicator(false);
+            }
         }
 
         /// <summary>

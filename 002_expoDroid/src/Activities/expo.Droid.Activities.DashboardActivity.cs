@@ -102,7 +102,7 @@ namespace expo.Droid.Activities
       christmasOrdersAmount.Click += (object e, EventArgs g) => { GoToTradeShowOrder(1); };
 
       // The timer ticks on a worker thread every 1000 ms; refreshCountdown marshals to the UI
-      // thread. It is never stopped here, so it keeps firing after the activity is paused.
+      // thread. It stops while the activity is paused and starts again when it resumes.
       if (timer == null)
       {
         timer = new System.Timers.Timer();
@@ -150,10 +150,17 @@ namespace expo.Droid.Activities
       // Not awaited, so OnResume returns before the data arrives; every resume fetches the summary
       // again.
       loadDashboardData().ConfigureAwait(false);
+      timer.Start();
 
       //hide the burger menu
       HideNavigationUp();
 
+    }
+
+    protected override void OnPause()
+    {
+      base.OnPause();
+      timer.Stop();
     }
 
     public override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)

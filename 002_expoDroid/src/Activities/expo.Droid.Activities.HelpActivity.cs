@@ -37,16 +37,20 @@ namespace expo.Droid.Activities
       this.setActivityIndicator(true, dialog);
 
       var webView = FindViewById<WebView>(Resource.Id.webViewHelp);
-      string text = await service.getHelpText();
-      RunOnUiThread(() =>
+      try
       {
-        // LoadData takes the encoding as its third argument; the HTML comes straight from the
-        // service.
-        webView.LoadData(text, "text/html", "charset=utf-8");
-      });
-
-      // No try/finally here, so if getHelpText throws, the progress indicator stays shown.
-      this.setActivityIndicator(false, dialog);
+        string text = await service.getHelpText();
+        RunOnUiThread(() =>
+        {
+          // LoadData takes the encoding as its third argument; the HTML comes straight from the
+          // service.
+          webView.LoadData(text, "text/html", "charset=utf-8");
+        });
+      }
+      finally
+      {
+        this.setActivityIndicator(false, dialog);
+      }
 
     }
 

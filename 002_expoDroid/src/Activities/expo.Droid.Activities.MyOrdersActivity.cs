@@ -169,7 +169,14 @@ namespace expo.Droid.Activities
       }
       catch
       {
-        //empty catch block.
+        // A failed load, or a group owner with no store chosen, is told in an alert.
+        RunOnUiThread(() =>
+        {
+          var alert = new Android.Support.V7.App.AlertDialog.Builder(this);
+          alert.SetTitle("Error").SetMessage(currentUser.isGroupOwner && OrderSupport.getImpersonatedUser() == null ? Messages.impersonateShopNotSelected : "Unable to load Orders")
+            .SetPositiveButton("Ok", (s, a) => { alert.Dispose(); });
+          alert.Create().Show();
+        });
       }
       finally
       {
