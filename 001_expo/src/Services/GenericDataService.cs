@@ -146,18 +146,18 @@ namespace expo.Services
 
         public GenericDataService()
         {
-            httpClient = new HttpClient(handler);
+            httpClient = new HttpClient(handler, false);
             httpClient.Timeout = timeout;
         }
         public void Dispose()
         {
-            handler = null;
+            httpClient.Dispose();
         }
 
 
         void initHttp()
         {
-            httpClient = new HttpClient(handler);
+            httpClient = new HttpClient(handler, false);
             httpClient.Timeout = timeout;
         }
 
@@ -460,7 +460,7 @@ namespace expo.Services
             if (!CallAllowed())
                 return;
 
-            if (isDeviceUptoDate(storage.GetDeviceId()).Result)
+            if (await isDeviceUptoDate(storage.GetDeviceId()))
                 return; //the device is up to date so don't fetch what has already been fetched...
 
             var tasks = new Task<bool>[]{
