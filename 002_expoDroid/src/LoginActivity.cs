@@ -226,7 +226,12 @@ namespace expo.Droid
                     dialog = dlg;
                 });
 
-                result = await serviceOnline.Login(username.Text, System.Convert.ToInt32(pin.Text), deviceid);
+                // A pin that is no int, or a failed call, leaves the result null: a system error.
+                try
+                {
+                    result = await serviceOnline.Login(username.Text, System.Convert.ToInt32(pin.Text), deviceid);
+                }
+                catch { }
 
                 if (dialog != null)
                     this.HideAndCancel(dialog);

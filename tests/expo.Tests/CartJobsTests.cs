@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Android.Host;
@@ -57,6 +58,10 @@ namespace expo.Tests
 
         static List<OrderLine> ServerOrder(int supplier, int retailer) =>
             JsonConvert.DeserializeObject<List<OrderLine>>(Server($"RetailerOrderSingle?supplierId={supplier}&retailerId={retailer}")).Where(l => l.Quantity > 0).ToList();
+
+        /// <summary>The hub's subscriptions that refresh an unsent-order badge.</summary>
+        static int BadgeSubscriptions() => ((System.Collections.IEnumerable)typeof(MessageHub).GetField("handlers", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(MessageHub.Current)).Cast<object>().Count(h => (Type)h.GetType().GetProperty("Type").GetValue(h) == typeof(OrderUpdatedMessage));
 
         static void Offline(Action steps)
         {
@@ -236,6 +241,10 @@ namespace expo.Tests
             Until(() => ServerOrder(101, 201).SingleOrDefault()?.Quantity == 1);
             Until(() => Storage.GetUnsentOrdersCount() == 0);
             Until(() => !Run("screen").Contains("nav_badge"));
+
+            Run("back", "wait 300", "tap supplierAZRecycler 0");
+            Ready("Tomato soup");
+            Assert.Equal(1, BadgeSubscriptions()); // the badges of the screens left behind are let go
         }
 
         [Fact]

@@ -49,6 +49,7 @@ namespace expo.Tests
         [InlineData("corner", "1112", false, "Invalid user name or pin")]
         [InlineData("newleaf", "5555", false, "User not active")]
         [InlineData("corner", "1111", true, "Event is closed now")]
+        [InlineData("corner", "99999999999", false, "Failed to log in")] // past an int: never sent
         public void RefusedLoginShowsTheServersReasonInTheBanner(string name, string pin, bool eventOver, string banner)
         {
             AppDriver.Launch();

@@ -98,12 +98,14 @@ namespace expo.Droid.Adapters {
 
                 plusBtn.Visibility = ViewStates.Visible;
                 minusBtn.Visibility = ViewStates.Visible;
+                view.FindViewById<ImageView>(Resource.Id.freeText).Visibility = ViewStates.Gone;
 
             }
             else {
-                // Recycled views keep freeText visible, since only the free branch sets it. Paid
-                // rows can show it after reuse.
+                // A recycled paid-line view brings its quantity handler, so it is removed: a free
+                // line opens no editor.
                 var freeText = view.FindViewById<ImageView>(Resource.Id.freeText);
+                ProductQuantity.Click -= Quantity_Click;
 
                 plusBtn.Visibility = ViewStates.Invisible;
                 minusBtn.Visibility = ViewStates.Invisible;
@@ -173,9 +175,11 @@ namespace expo.Droid.Adapters {
             }
             else if(offerStatus == OfferStatus.Qualified) {
                 placeOrderBtn.Enabled = true;
+                placeOrderBtn.SetBackgroundResource(Resource.Drawable.buttonSave);
             }
             else {
                 placeOrderBtn.Enabled = true;
+                placeOrderBtn.SetBackgroundResource(Resource.Drawable.buttonSave);
             }
             return convertView;
 

@@ -147,12 +147,13 @@ namespace expo.Droid.Helpers
         }
 
         /// <summary>
-        /// Subscribes for the life of the hub, so every badge passed in stays referenced and keeps
-        /// refreshing. The first refresh runs at once so the badge is correct before any message
-        /// arrives.
+        /// Replaces the earlier badge's subscription, so only the badge of the screen last resumed
+        /// is referenced and refreshed; each screen calls this again on resume. The first refresh
+        /// runs at once so the badge is correct before any message arrives.
         /// </summary>
         public static void SetOrderCountUpdater(this TextView badge)
         {
+            MessageHub.Current.Unsubscribe<OrderUpdatedMessage>();
             MessageHub.Current.Subscribe<OrderUpdatedMessage>(
                 obj =>
                 {
