@@ -42,6 +42,14 @@ namespace expo.Tests
             return screen;
         }
 
+        /// <summary>Runs the steps with the server stand-in stopped, then starts it again.</summary>
+        public static void Offline(Action steps)
+        {
+            ExpoServer.Current.Stop();
+            try { steps(); }
+            finally { ExpoServer.Start(TestSetup.ServerUrl, false); }
+        }
+
         /// <summary>Runs the commands in turn and returns all they printed.</summary>
         public static string Run(params string[] commands) => string.Join("\n", commands.Select(Device.Run));
     }

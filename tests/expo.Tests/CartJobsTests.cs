@@ -63,13 +63,6 @@ namespace expo.Tests
         static int BadgeSubscriptions() => ((System.Collections.IEnumerable)typeof(MessageHub).GetField("handlers", BindingFlags.NonPublic | BindingFlags.Instance)
             .GetValue(MessageHub.Current)).Cast<object>().Count(h => (Type)h.GetType().GetProperty("Type").GetValue(h) == typeof(OrderUpdatedMessage));
 
-        static void Offline(Action steps)
-        {
-            ExpoServer.Current.Stop();
-            try { steps(); }
-            finally { ExpoServer.Start(TestSetup.ServerUrl, false); }
-        }
-
         [Fact]
         public void CartPlusAndMinusApplyTheOfferRulesWithColoursAndTotals()
         {

@@ -244,13 +244,11 @@ namespace expo.Tests
             // With the server down the stores can't load, and the screen is not left blocked.
             AppDriver.Run("back");
             Device.WaitFor("DashboardActivity");
-            ExpoServer.Current.Stop();
-            try
+            AppDriver.Offline(() =>
             {
                 AppDriver.Run("tap nav_burgerIcon", "menu nav_mystores");
                 Assert.StartsWith("MyStoresActivity", AppDriver.Ready("MyStoresActivity"));
-            }
-            finally { ExpoServer.Start(TestSetup.ServerUrl, false); }
+            });
         }
     }
 }
