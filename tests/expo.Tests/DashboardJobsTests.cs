@@ -40,16 +40,16 @@ namespace expo.Tests
             var storage = ServiceContainer.Current.Resolve<IStorageService>();
             for (var end = DateTime.UtcNow.AddSeconds(20); storage.GetUnsentOrdersCount() > 0 && DateTime.UtcNow < end;) Thread.Sleep(100);
             AppDriver.Run("back");
-            Device.WaitFor("SuppliersAZActivity");
+            AppDriver.Ready("SuppliersAZActivity");
         }
 
         /// <summary>Opens the cart of the first supplier in A-Z (Acme Foods) from the dashboard.</summary>
         static void OpenAcmeCart()
         {
             AppDriver.Run("tap btn_suppliersAZ");
-            Device.WaitFor("Acme Foods");
+            AppDriver.Ready("Acme Foods");
             AppDriver.Run("tap supplierAZRecycler 0");
-            Device.WaitFor("Crisps deal");
+            AppDriver.Ready("Crisps deal");
         }
 
         [Fact]
@@ -58,7 +58,7 @@ namespace expo.Tests
             AppDriver.Launch();
             ExpoServer.Current.EventEnd = DateTime.UtcNow.AddHours(30).AddMinutes(30);
             Login("corner", "1111");
-            var screen = Device.WaitFor("tradeshowCountdownHour TextView \"30\"");
+            var screen = AppDriver.Ready("tradeshowCountdownHour TextView \"30\"");
             Assert.Contains("headerLabel TextView \"Spring Trade Show\"", screen);
             Assert.Contains("tradeshowCountdownHour TextView \"30\"", screen);
             Assert.Contains("txt_tradeShowTotal TextView \"€0\"", screen);
@@ -68,7 +68,7 @@ namespace expo.Tests
             AppDriver.Run("tap christmasButton", "expand orderList 0", "tap orderList 0.0 ProductPlus", "tap orderList 0.0 ProductPlus");
             SaveAndSync();
             AppDriver.Run("back");
-            screen = Device.WaitFor("€95");
+            screen = AppDriver.Ready("€95");
 
             Assert.Contains("txt_tradeShowTotal TextView \"€95\"", screen);
             Assert.Contains("txt_tradeshowCases TextView \"1 orders\"", screen);
@@ -78,11 +78,11 @@ namespace expo.Tests
 
             // The two order tabs: each opens My Orders on its own tab (the white button).
             AppDriver.Run("tap btn_tradeShowOrders");
-            Assert.Contains("buttonTradeShow Button \"Trade Show\" bg=#ffffffff", Device.WaitFor("MyOrdersActivity"));
+            Assert.Contains("buttonTradeShow Button \"Trade Show\" bg=#ffffffff", AppDriver.Ready("MyOrdersActivity"));
             AppDriver.Run("back");
-            Device.WaitFor("DashboardActivity");
+            AppDriver.Ready("DashboardActivity");
             AppDriver.Run("tap txt_christmasCases");
-            Assert.Contains("buttonChristmas Button \"Seasonal\" bg=#ffffffff", Device.WaitFor("MyOrdersActivity"));
+            Assert.Contains("buttonChristmas Button \"Seasonal\" bg=#ffffffff", AppDriver.Ready("MyOrdersActivity"));
         }
 
         [Fact]
@@ -94,12 +94,12 @@ namespace expo.Tests
             Assert.DoesNotContain("selectRetailer", screen);
 
             AppDriver.Run("type searchEntry 5001", "tap btn_Search");
-            screen = Device.WaitFor("selectRetailer");
+            screen = AppDriver.Ready("selectRetailer");
             Assert.Contains("text_LookupResults TextView \"Corner Shop\\n1 Main Street, \\nKilkenny, \\nCo. Kilkenny\"", screen);
             Assert.DoesNotContain("txt_supplierMessage", screen);
 
             AppDriver.Run("tap selectRetailer");
-            screen = Device.WaitFor("Crisps deal");
+            screen = AppDriver.Ready("Crisps deal");
             Assert.StartsWith("ShoppingCartActivity", screen);
             Assert.Contains("toolbar_title TextView \"Corner Shop\"", screen);
         }
@@ -114,7 +114,7 @@ namespace expo.Tests
             Login("acme", "1234");
 
             AppDriver.Run("type searchEntry " + code, "tap btn_Search");
-            var screen = Device.WaitFor("dialog \"Lookup\"");
+            var screen = AppDriver.Ready("dialog \"Lookup\"");
             Assert.Contains($"dialog \"Lookup\" \"{message}\" [Ok]", screen);
             Assert.DoesNotContain("selectRetailer", screen);
 
@@ -133,7 +133,7 @@ namespace expo.Tests
             Assert.True(await ServiceContainer.Current.Resolve<IOnlineService>().UploadOrder(new List<OrderLine> { line }));
 
             AppDriver.Run("tap btn_suppliersAZ");
-            var screen = Device.WaitFor("Zest Juices");
+            var screen = AppDriver.Ready("Zest Juices");
             var names = Regex.Matches(screen, "supplierText TextView \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToList();
             Assert.Equal(names.OrderBy(n => n).ToList(), names);
             Assert.Equal(6, names.Count);
@@ -147,12 +147,12 @@ namespace expo.Tests
             Assert.Contains("supplierAZRecycler RecyclerView top=3", AppDriver.Run("tap mr", "screen"));
 
             AppDriver.Run("type inputSearch DR");
-            screen = Device.WaitFor("clearSearch");
+            screen = AppDriver.Ready("clearSearch");
             Assert.Single(Regex.Matches(screen, "supplierText"));
             Assert.Contains("[0] bg=#ffffffff | supplierColor ImageView bg=#ff43a047 | supplierText TextView \"Bright Drinks\"", screen);
 
             AppDriver.Run("tap supplierAZRecycler 0");
-            screen = Device.WaitFor("Cola mix");
+            screen = AppDriver.Ready("Cola mix");
             Assert.Contains("toolbar_title TextView \"Bright Drinks\"", screen);
             AppDriver.Run(new[] { "expand orderList 0" }.Concat(Enumerable.Repeat("tap orderList 0.1 ProductPlus", 6)).ToArray());
             SaveAndSync(); // back on the search, the row shows the new quantity
@@ -170,7 +170,7 @@ namespace expo.Tests
             Login("corner", "1111");
 
             AppDriver.Run("tap btn_suppliesbyZone");
-            var screen = Device.WaitFor("Zone C");
+            var screen = AppDriver.Ready("Zone C");
             Assert.Contains("[0] barLayout LinearLayout bg=#ffe53935 | header_title TextView \"Zone A\" | subTitle TextView \"Hall 1 - Food\"", screen);
             Assert.DoesNotContain("CellTitleTextView", screen);
 
@@ -187,14 +187,14 @@ namespace expo.Tests
             Assert.Contains("[1.1] bg=#ffffffff | barView ImageView bg=#ff43a047 | CellTitleTextView TextView \"Zest Juices\"", screen);
 
             AppDriver.Run("tap orderList 1.1");
-            screen = Device.WaitFor("Juice bundle");
+            screen = AppDriver.Ready("Juice bundle");
             Assert.Contains("toolbar_title TextView \"Zest Juices\"", screen);
 
             // Back on the zones, a tap opens one cart: back from it returns to the zones.
             AppDriver.Run("back");
-            Device.WaitFor("Zone C");
+            AppDriver.Ready("Zone C");
             AppDriver.Run("expand orderList 1", "tap orderList 1.1");
-            Device.WaitFor("Juice bundle");
+            AppDriver.Ready("Juice bundle");
             AppDriver.Run("back");
             Assert.StartsWith("SupplierByZoneActivity", AppDriver.Ready("Zone C"));
         }
@@ -210,7 +210,7 @@ namespace expo.Tests
             AppDriver.Run("tap btn_suppliersAZ");
             Assert.Contains("dialog \"Error\" \"" + Messages.impersonateShopNotSelected + "\" [Ok]", Screen());
             AppDriver.Run("button Ok", "tap nav_burgerIcon", "menu nav_mystores");
-            var screen = Device.WaitFor("Group Mart South");
+            var screen = AppDriver.Ready("Group Mart South");
             Assert.Contains("[0] bg=#ffffffff | txt_my_store_name TextView \"Group Mart North\"", screen);
 
             AppDriver.Run("tap my_store_recycler 0");
@@ -228,22 +228,22 @@ namespace expo.Tests
 
             // An order placed now belongs to the chosen store, as the server's store totals show.
             AppDriver.Run("back");
-            Device.WaitFor("DashboardActivity");
+            AppDriver.Ready("DashboardActivity");
             Assert.Contains("  nav_az \"Suppliers A-Z\"", AppDriver.Run("tap nav_burgerIcon", "screen")); // shown again
             AppDriver.Run("back");
             OpenAcmeCart();
             AppDriver.Run("expand orderList 1", "tap orderList 1.0 ProductPlus");
             SaveAndSync();
             AppDriver.Run("back");
-            Device.WaitFor("DashboardActivity");
+            AppDriver.Ready("DashboardActivity");
             AppDriver.Run("tap nav_burgerIcon", "menu nav_mystores");
-            screen = Device.WaitFor("euro_price TextView \"11");
+            screen = AppDriver.Ready("euro_price TextView \"11");
             Assert.Contains("txt_my_store_name TextView \"Group Mart South\" | txt_my_store_cases_ordered TextView \"1\" | txt_my_store_cases_free TextView \"0\" | txt_my_store_euro_price TextView \"11.0\"", screen);
             Assert.Contains("txt_my_store_name TextView \"Group Mart North\" | txt_my_store_cases_ordered TextView \"0\"", screen);
 
             // With the server down the stores can't load, and the screen is not left blocked.
             AppDriver.Run("back");
-            Device.WaitFor("DashboardActivity");
+            AppDriver.Ready("DashboardActivity");
             AppDriver.Offline(() =>
             {
                 AppDriver.Run("tap nav_burgerIcon", "menu nav_mystores");
