@@ -141,7 +141,8 @@ namespace expo.Tests
             Assert.Equal(("AC200", 2), (stored.ProductCode, stored.Quantity));
             Until(() => ServerOrder(101, 201).Count == 1);
 
-            Run("wait 1200", "tap delete");
+            Ready("ShoppingCartActivity");
+            Run("tap delete");
             Assert.Contains("dialog \"Warning\" \"This will clear ALL of your Standard AND Seasonal order data, for this retailer.", Run("screen"));
             Run("button No", "wait 300");
             Assert.Single(ServerOrder(101, 201));
@@ -177,7 +178,8 @@ namespace expo.Tests
             Run("type txtQty 7", "tap nav_burgerIcon", "menu nav_help");
             Ready("HelpActivity");
             Assert.Contains("txtQty EditText \"7\"", Run("back", "wait 300", "screen")); // an edit survives a pause
-            Assert.Contains("cs1txt TextView \"0\"", Run("back", "wait 500", "screen")); // back keeps the cart as it was
+            Run("back");
+            Assert.Contains("cs1txt TextView \"0\"", Ready("ShoppingCartActivity")); // back keeps the cart as it was
 
             Run("expand orderList 0", "tap orderList 0.1 ProductQuantity", "type txtQty 10", "tap btnSaveLine");
             screen = Ready("ShoppingCartActivity");
@@ -196,7 +198,10 @@ namespace expo.Tests
             Run("tap save");
             Until(() => ServerOrder(101, 201).Count == 2);
 
-            Run("wait 1200", "back", "wait 300", "back");
+            Ready("ShoppingCartActivity");
+            Run("back");
+            Ready("SuppliersAZActivity");
+            Run("back");
             Ready("btn_suppliersAZ");
             Run("tap nav_burgerIcon", "menu nav_unsentorders");
             var screen = Ready("txtTradeName");
@@ -221,7 +226,10 @@ namespace expo.Tests
             Assert.Contains("costtxt TextView \"70.00\"\ncs1txt TextView \"4\"", Ready("70.00"));
 
             // A load that fails (the server restarted: the session is gone) is told in an alert.
-            Run("back", "wait 300", "back");
+            Run("back");
+            Ready("MyOrdersActivity");
+            Run("back");
+            Ready("DashboardActivity");
             ExpoServer.Current.Stop();
             ExpoServer.Start(TestSetup.ServerUrl, false);
             Run("tap nav_burgerIcon", "menu nav_unsentorders");
@@ -245,7 +253,9 @@ namespace expo.Tests
             Until(() => Storage.GetUnsentOrdersCount() == 0);
             Until(() => !Run("screen").Contains("nav_badge"));
 
-            Run("back", "wait 300", "tap supplierAZRecycler 0");
+            Run("back");
+            Ready("SuppliersAZActivity");
+            Run("tap supplierAZRecycler 0");
             Ready("Tomato soup");
             Assert.Equal(1, BadgeSubscriptions()); // the badges of the screens left behind are let go
         }
@@ -267,7 +277,9 @@ namespace expo.Tests
                 var zones = Ready("Zone C");
                 Assert.Contains("[0] barLayout LinearLayout bg=#ffe53935 | header_title TextView \"Zone A\" | subTitle TextView \"Hall 1 - Food\"", zones);
 
-                Run("back", "wait 300", "tap btn_suppliersAZ");
+                Run("back");
+                Ready("DashboardActivity");
+                Run("tap btn_suppliersAZ");
                 Ready("Acme Foods");
                 Run("tap supplierAZRecycler 0");
                 var cart = Ready("Soup single");
