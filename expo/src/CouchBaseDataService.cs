@@ -526,9 +526,8 @@ namespace expo
                     {
                         return JsonConvert.DeserializeObject<T>(value);
                     }
-                    catch(Exception ex)
+                    catch(Exception)
                     {
-                        var mes = ex.Message;
                     }
                 }
             }

@@ -190,9 +190,9 @@ namespace expo.Droid.Activities
         return;
       //go to new activity to place an order.
       Intent intent = new Intent(this, typeof(ShoppingCartActivity));
-      // Convert.ToInt32 throws if the retailer Id is not numeric. ShoppingCartActivity and
-      // MyOrdersActivity.itemChanged both pass the retailer as a JSON id/name pair under "TRADER".
-      KeyValuePair<int, string> pair = new KeyValuePair<int, string>(Convert.ToInt32(selectedRetailer.Id), selectedRetailer.Name);
+      // As in MyOrdersActivity.itemChanged, the trader goes to ShoppingCartActivity as a JSON
+      // id/name pair under "TRADER".
+      KeyValuePair<int, string> pair = new KeyValuePair<int, string>(selectedRetailer.Id, selectedRetailer.Name);
       string json = JsonConvert.SerializeObject(pair);
       intent.PutExtra("TRADER", json);
       StartActivity(intent);

@@ -58,8 +58,6 @@ namespace expo.Droid.Activities
       // Convert.ToInt32 throws on a value that is not numeric.
       tabPosition = Convert.ToInt32(position);
 
-      var width = Resources.DisplayMetrics.WidthPixels;
-
       expListView = FindViewById<ExpandableListView>(Resource.Id.listCart);
       ClickEvents();
 
@@ -163,7 +161,7 @@ namespace expo.Droid.Activities
           setupFilters(tabPosition);
 
           mAapter = new ExpandMyOrdersAdapter(this);
-          expListView.SetAdapter((IExpandableListAdapter)mAapter);
+          expListView.SetAdapter(mAapter);
           InvalidateOptionsMenu();
         });
       }

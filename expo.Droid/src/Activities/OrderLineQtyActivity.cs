@@ -68,12 +68,11 @@ namespace expo.Droid.Activities
 
         public void setupScreen()
         {
-            var line = OrderLine;
-            txtItemName.Text = line.ProductName;
-            txtItemId.Text = line.ProductCode;
-            txtPrice.Text = line.Price.ToString();
-            txtQty.Text = line.Quantity.ToString();
-            quantity = line.Quantity;
+            txtItemName.Text = OrderLine.ProductName;
+            txtItemId.Text = OrderLine.ProductCode;
+            txtPrice.Text = OrderLine.Price.ToString();
+            txtQty.Text = OrderLine.Quantity.ToString();
+            quantity = OrderLine.Quantity;
             // Increments by zero to clamp the quantity at 0 and put the cursor at the end of the
             // text.
             increment(0);

@@ -139,8 +139,6 @@ namespace expo.Droid.Activities
 			            .Where(ln => ln.IsSeasonal == isSeasonal)
 			            .ToList();
 
-			var catCount = lines.Select(ln => ln.OfferID).Distinct().Count();
-
             // A new adapter is built every time rather than updated, so group expansion state is
             // not kept across reloads.
             RunOnUiThread(() =>
@@ -227,19 +225,17 @@ namespace expo.Droid.Activities
 		{
 			var groupName = this.currentUser.isRetailer ? "supplier" : "retailer";
 			var msgDelete = string.Format(Messages.AlertOrderDeleteMessage, groupName);
-			var NegativeButton = "No";
-			var PositiveButton = "Yes";
 			var builder = new AlertDialog.Builder(this);
 			
 			builder.SetTitle("Warning")
 				.SetMessage(msgDelete)
-				.SetPositiveButton(PositiveButton, (s, ev) =>
+				.SetPositiveButton("Yes", (s, ev) =>
 				{
 					// Not awaited. The dialog callback returns at once, and deleteOrder posts its
 					// own result to the UI thread.
 					deleteOrder().ConfigureAwait(false);
 				})
-				.SetNegativeButton(NegativeButton, (s, ev) => { builder.Dispose(); });
+				.SetNegativeButton("No", (s, ev) => { builder.Dispose(); });
 
 			var alert = builder.Create();
 			alert.Show();
@@ -291,12 +287,11 @@ namespace expo.Droid.Activities
 			var result = await service.DeleteOrder(myParams.supplierId, myParams.retailerId);
 			RunOnUiThread(() =>
 			{
-				string ok = "OK";
 				var builder = new AlertDialog.Builder(this);
 				var message = result ? "Order deleted" : "Unable to delete Order";
 				builder.SetTitle("Success")
 					.SetMessage(message)
-					.SetPositiveButton(ok, (s, ev) => { builder.Dispose();});
+					.SetPositiveButton("OK", (s, ev) => { builder.Dispose();});
 
 				var alert = builder.Create();
 				alert.Show();
@@ -447,9 +442,7 @@ namespace expo.Droid.Activities
                     }
 					else
 					{
-						var myObject = this._savedInstance.ToNetObject<List<OrderLine>>();
-
-						this.orderLines = myObject;
+						this.orderLines = this._savedInstance.ToNetObject<List<OrderLine>>();
 						if (this.manualQty && this.orderLines != null && this.manualLine != null)
 						{
 							// Matching needs both OfferID and OfferProductId, since one offer
@@ -555,12 +548,11 @@ namespace expo.Droid.Activities
 			{
 				RunOnUiThread(() =>
 				{
-					string ok = "Scan again";
                     var builder = new AlertDialog.Builder(this);
 					var display = string.Format("Lookup {0}", result.Text);
                     builder.SetTitle("Barcode")
                             .SetMessage(display)
-                            .SetNegativeButton(ok, (o, e) => 
+                            .SetNegativeButton("Scan again", (o, e) => 
                             {
                                 // Starts a new scan, including a fresh permission check.
                                 var myasyncTask = startScanning(); 

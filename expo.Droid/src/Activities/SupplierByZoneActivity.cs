@@ -37,8 +37,6 @@ namespace expo.Droid.Activities
 		{
 			base.OnCreate(savedInstanceState);
 			SetContentView(Resource.Layout.expandableLayout);
-			var width = Resources.DisplayMetrics.WidthPixels;
-
             // get the listview
             expListView = FindViewById<ExpandableListView>(Resource.Id.orderList);
 			// Hook events to expand and collapse groups
@@ -71,8 +69,7 @@ namespace expo.Droid.Activities
 			{
 				try
 				{
-					var result = await service.getRetailerOrderSummary(this.currentUser.Id);
-					this.ordersSummary = result;
+					this.ordersSummary = await service.getRetailerOrderSummary(this.currentUser.Id);
 					this.RunOnUiThread(() =>
 					{
 						this.listAdapter = new ExpandableListAdapter(this, this.ordersSummary.Zones.ToList(), this.ordersSummary.Orders.ToList());

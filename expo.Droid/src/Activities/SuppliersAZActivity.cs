@@ -186,10 +186,8 @@ namespace expo.Droid.Activities
             {
                 try
                 {
-                    var summary = await service.getRetailerOrderSummary(currentUser.Id);
-
-                    this.OrginalData = summary;
-                    RunOnUiThread(new Action(() =>
+                    this.OrginalData = await service.getRetailerOrderSummary(currentUser.Id);
+                    RunOnUiThread(() =>
                     {
                         mAdapter = new SuppliersAdapter(this, OrginalData);
                         mRecyclerView.SetAdapter(mAdapter);
@@ -203,14 +201,14 @@ namespace expo.Droid.Activities
                         {
                             ((LinearLayoutManager)mLayoutManager).ScrollToPositionWithOffset(lastPoistion, 5);
                         }
-                    }));
+                    });
                 }
                 finally
                 {
-                    RunOnUiThread(new Action(() =>
+                    RunOnUiThread(() =>
                     {
                         this.setActivityIndicator(false, dialog);
-                    }));
+                    });
                 }
             });
         }

@@ -85,10 +85,9 @@ namespace expo.Droid.Activities
             try
             {
                 var terms = await serviceOnline.getTermsAndConditions();
-                var conditions = terms;
                 WebView webView = FindViewById<WebView>(Resource.Id.termsOfUse);
                 // The terms are loaded into the WebView as raw HTML text from the service.
-                webView.LoadData(conditions, "text/html", "charset=utf-8");
+                webView.LoadData(terms, "text/html", "charset=utf-8");
             }
             finally
             {

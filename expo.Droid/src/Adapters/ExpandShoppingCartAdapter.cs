@@ -121,13 +121,13 @@ namespace expo.Droid.Adapters {
 
         void MinusButton_Click(object sender, EventArgs e) {
             var button = sender as Button;
-            var line = ((Java.Lang.Object)button.Tag).ToNetObject<OrderLine>();
+            var line = button.Tag.ToNetObject<OrderLine>();
             this._context.itemChanged(line, -1);
         }
 
         void PlusButton_Click(object sender, EventArgs e) {
             var button = sender as Button;
-            var line = ((Java.Lang.Object)button.Tag).ToNetObject<OrderLine>();
+            var line = button.Tag.ToNetObject<OrderLine>();
             this._context.itemChanged(line, 1);
         }
 
@@ -138,7 +138,7 @@ namespace expo.Droid.Adapters {
         void Quantity_Click(object sender, EventArgs e) {
             var text = sender as TextView;
 
-            var line = ((Java.Lang.Object)text.Tag).ToNetObject<OrderLine> ();
+            var line = text.Tag.ToNetObject<OrderLine> ();
 
             var orderView = new Intent(this._context, typeof(OrderLineQtyActivity));
             orderView.PutExtra("LINE", JsonConvert.SerializeObject(line));

@@ -58,7 +58,7 @@ namespace expo.Services
             return Task.Run<ValidationResult>(async() =>
             {
                 ValidationResult rslt = null;
-                LoginRequest request = new LoginRequest(UserName, Convert.ToInt32(Pin), deviceId);
+                LoginRequest request = new LoginRequest(UserName, Pin, deviceId);
                 var content = SerializeClass<LoginRequest>(request);
                 initHttp();
                 HttpResponseMessage response = null;
