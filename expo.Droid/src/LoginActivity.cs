@@ -79,14 +79,14 @@ namespace expo.Droid
             };
             //Obsługa logowania przez click logowania
             var loginButton = FindViewById<Button>(Resource.Id.loginButton);
-            loginButton.Click += (object e, System.EventArgs g) =>
+            loginButton.Click += (object sender, System.EventArgs e) =>
             {
                 Login().ConfigureAwait(false);
             };
 
             //Obsługa okna pomocy
             var helpButton = FindViewById<AppCompatImageButton>(Resource.Id.helpButton);
-            helpButton.Click += (object e, System.EventArgs g) =>
+            helpButton.Click += (object sender, System.EventArgs e) =>
             {
                 Help();
             };

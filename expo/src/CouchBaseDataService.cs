@@ -365,10 +365,10 @@ namespace expo
 
         public int GetUnsentOrdersCount()
         {
-            var unsetOrders = GetUnsent();
+            var unsentOrders = GetUnsent();
             // Counts distinct supplier and retailer pairs rather than lines. For example, lines
             // for (1,2), (1,2) and (3,2) count as 2.
-            return unsetOrders == null ? 0 : unsetOrders.Select(ln => new { supId = ln.SupplierID, retId = ln.RetailerID}).Distinct().Count();
+            return unsentOrders == null ? 0 : unsentOrders.Select(ln => new { supId = ln.SupplierID, retId = ln.RetailerID}).Distinct().Count();
         }
 
         List<OrderLine> findAndConvertOrderlines(Database db, int supplierId, int retailerid)

@@ -93,8 +93,8 @@ namespace expo
                 AmmendOrder(offerLines, line, 0);
             }
 
-            var tempUnqualified = offerLines.Any(ln => ln.Validation != null && ln.Validation.Status == OfferStatus.Unqualified);
-            if (tempUnqualified)
+            var anyUnqualified = offerLines.Any(ln => ln.Validation != null && ln.Validation.Status == OfferStatus.Unqualified);
+            if (anyUnqualified)
                 return OfferStatus.Unqualified;
 
             // Unqualified is any line's Unqualified, then Qualified, otherwise Normal.

@@ -90,16 +90,16 @@ namespace expo.Droid.Activities
         SetContentView(Resource.Layout.dashboard_retailer);
         setupScreen();
         suppliersAZButton.Click += (sender, e) => { GoToSupplierAZ(); };
-        textSupplierAZ.Click += (object e, EventArgs g) => { GoToSupplierAZ(); };
-        suppliersZoneButton.Click += (object e, EventArgs g) => { GoToSupplierZone(); };
-        textSupplierZone.Click += (object e, EventArgs g) => { GoToSupplierZone(); };
+        textSupplierAZ.Click += (object sender, EventArgs e) => { GoToSupplierAZ(); };
+        suppliersZoneButton.Click += (object sender, EventArgs e) => { GoToSupplierZone(); };
+        textSupplierZone.Click += (object sender, EventArgs e) => { GoToSupplierZone(); };
       }
 
       // Tab numbers match MyOrdersActivity.setupFilters: 1 is seasonal, 2 is trade show.
-      tradeShowIcon.Click += (object e, EventArgs g) => { GoToTradeShowOrder(2); };
-      tradeshowOrdersAmount.Click += (object e, EventArgs g) => { GoToTradeShowOrder(2); };
-      christmasOrderIcon.Click += (object e, EventArgs g) => { GoToTradeShowOrder(1); };
-      christmasOrdersAmount.Click += (object e, EventArgs g) => { GoToTradeShowOrder(1); };
+      tradeShowIcon.Click += (object sender, EventArgs e) => { GoToTradeShowOrder(2); };
+      tradeshowOrdersAmount.Click += (object sender, EventArgs e) => { GoToTradeShowOrder(2); };
+      christmasOrderIcon.Click += (object sender, EventArgs e) => { GoToTradeShowOrder(1); };
+      christmasOrdersAmount.Click += (object sender, EventArgs e) => { GoToTradeShowOrder(1); };
 
       // The timer ticks on a worker thread every 1000 ms; refreshCountdown marshals to the UI
       // thread. It stops while the activity is paused and starts again when it resumes.
@@ -120,7 +120,7 @@ namespace expo.Droid.Activities
     /// Returns false, after showing an alert, only for a group owner who has not chosen a store to
     /// act for; every other user may always continue.
     /// </summary>
-    private bool StoreNoPicked()
+    private bool StorePicked()
     {
       if (currentUser.isGroupOwner)
       {
@@ -131,7 +131,7 @@ namespace expo.Droid.Activities
           RunOnUiThread(() =>
           {
             AlertDialog.Builder alert = new AlertDialog.Builder(this);
-            alert.SetTitle("Error").SetMessage(Messages.impersonateShopNotSelected).SetPositiveButton("Ok", (e, g) =>
+            alert.SetTitle("Error").SetMessage(Messages.impersonateShopNotSelected).SetPositiveButton("Ok", (sender, args) =>
             {
               alert.Dispose();
             });
@@ -203,7 +203,7 @@ namespace expo.Droid.Activities
       RunOnUiThread(() =>
       {
         AlertDialog.Builder alert = new AlertDialog.Builder(this);
-        alert.SetTitle("Lookup").SetMessage(text).SetPositiveButton("Ok", (e, g) =>
+        alert.SetTitle("Lookup").SetMessage(text).SetPositiveButton("Ok", (sender, args) =>
         {
           searchEditText.Text = string.Empty;
           clearSearch.Visibility = ViewStates.Invisible;
@@ -274,7 +274,7 @@ namespace expo.Droid.Activities
 
     private void GoToSupplierAZ()
     {
-      if (StoreNoPicked())
+      if (StorePicked())
       {
         Intent intent = new Intent(this, typeof(SuppliersAZActivity));
         StartActivity(intent);
@@ -283,7 +283,7 @@ namespace expo.Droid.Activities
 
     private void GoToSupplierZone()
     {
-      if (StoreNoPicked())
+      if (StorePicked())
       {
         Intent intent = new Intent(this, typeof(SupplierByZoneActivity));
         StartActivity(intent);
@@ -292,7 +292,7 @@ namespace expo.Droid.Activities
 
     private void GoToTradeShowOrder(int page)
     {
-      if (StoreNoPicked())
+      if (StorePicked())
       {
         Intent intent = new Intent(this, typeof(MyOrdersActivity));
         intent.PutExtra(MyOrdersActivity.nameTab, page.ToString());

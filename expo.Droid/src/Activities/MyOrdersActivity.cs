@@ -222,15 +222,14 @@ namespace expo.Droid.Activities
       Android.Graphics.Color whiteColor = Android.Graphics.Color.White;
       Android.Graphics.Color blueColor = global::Android.Graphics.Color.Rgb(73, 144, 226);
 
-      // The names are swapped against the effect: setLightBlue gives the selected button a white
-      // background with blue text.
-      Action<Button> setLightBlue = (btn) =>
+      // The selected button gets a white background with blue text, the others the reverse.
+      Action<Button> setSelected = (btn) =>
       {
         btn.SetBackgroundColor(whiteColor);
         btn.SetTextColor(blueColor);
       };
 
-      Action<Button> setWhite = (btn) =>
+      Action<Button> setUnselected = (btn) =>
       {
         btn.SetBackgroundColor(blueColor);
         btn.SetTextColor(whiteColor);
@@ -240,21 +239,21 @@ namespace expo.Droid.Activities
       {
         case 0:
           filteredLines = sumByProductOnly(allLines);
-          setLightBlue(btnAllOrders);
-          setWhite(btnChristmas);
-          setWhite(btnTradeShow);
+          setSelected(btnAllOrders);
+          setUnselected(btnChristmas);
+          setUnselected(btnTradeShow);
           break;
         case 1:
           filteredLines = allLines.Where(ln => ln.isSeasonal == true).ToList();
-          setWhite(btnAllOrders);
-          setLightBlue(btnChristmas);
-          setWhite(btnTradeShow);
+          setUnselected(btnAllOrders);
+          setSelected(btnChristmas);
+          setUnselected(btnTradeShow);
           break;
         case 2:
           filteredLines = allLines.Where(ln => ln.isSeasonal == false).ToList();
-          setWhite(btnAllOrders);
-          setWhite(btnChristmas);
-          setLightBlue(btnTradeShow);
+          setUnselected(btnAllOrders);
+          setUnselected(btnChristmas);
+          setSelected(btnTradeShow);
           break;
       }
 

@@ -158,7 +158,7 @@ namespace expo.Droid.Activities
 
         public class MyStoreAdapter : RecyclerView.Adapter
         {
-            public List<MyStore> suppliers;
+            public List<MyStore> stores;
 
             public event EventHandler<int> ItemClick;
 
@@ -171,7 +171,7 @@ namespace expo.Droid.Activities
                 this._context = context;
                 // Sorts a copy of the data by RetailerName, so every position in this adapter
                 // indexes the sorted list and not the activity's stores list.
-                this.suppliers = data.OrderBy(S => S.RetailerName).ToList<MyStore>();
+                this.stores = data.OrderBy(S => S.RetailerName).ToList<MyStore>();
             }
 
             public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
@@ -186,12 +186,12 @@ namespace expo.Droid.Activities
                 
                 var item = holder as MyStoreViewHolder;
 
-                item.storeName.Text = suppliers[position].RetailerName;
-                item.CasesFree.Text = suppliers[position].QuantityFree.ToString();
-                item.EuroPrice.Text = suppliers[position].TotalPrice.ToString();
-                item.quantity.Text = suppliers[position].Quantity.ToString();
+                item.storeName.Text = stores[position].RetailerName;
+                item.CasesFree.Text = stores[position].QuantityFree.ToString();
+                item.EuroPrice.Text = stores[position].TotalPrice.ToString();
+                item.quantity.Text = stores[position].Quantity.ToString();
 
-                var store = suppliers[position];
+                var store = stores[position];
 
                 // Read on every bind so the highlight always follows whichever store is
                 // impersonated at that moment.
@@ -211,14 +211,14 @@ namespace expo.Droid.Activities
 
             public override int ItemCount
             {
-                get { return suppliers.Count(); }
+                get { return stores.Count(); }
             }
 
             void OnClick(int position)
             {
                 // CBCode and RetailerName go on separate lines into the single placeholder of the
                 // confirmation text.
-                string message = String.Format(Messages.impersonateShopConfirmation, suppliers[position].CBCode + "\n" + suppliers[position].RetailerName);
+                string message = String.Format(Messages.impersonateShopConfirmation, stores[position].CBCode + "\n" + stores[position].RetailerName);
 
                 var alert = new Android.Support.V7.App.AlertDialog.Builder(this._context);
 
@@ -227,7 +227,7 @@ namespace expo.Droid.Activities
                     .SetPositiveButton("Ok", (senderAlert, args) =>
                     {
                         // The impersonated store changes only on Ok; No just closes the dialog.
-                        OrderSupport.setImporsonatedUser(suppliers[position]);
+                        OrderSupport.setImporsonatedUser(stores[position]);
                         OrderSupport.getImpersonatedUser();
                         // Rebinds every row so the newly chosen store gets the highlight and the
                         // previous one turns white again.

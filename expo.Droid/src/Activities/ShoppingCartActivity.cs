@@ -535,7 +535,7 @@ namespace expo.Droid.Activities
 		private async System.Threading.Tasks.Task invokeCamera()
 		{
             scanner.UseCustomOverlay = false;
-            MobileBarcodeScanningOptions myBarcode = new MobileBarcodeScanningOptions
+            MobileBarcodeScanningOptions options = new MobileBarcodeScanningOptions
             {
                 PossibleFormats = new System.Collections.Generic.List<BarcodeFormat>
                                         {
@@ -543,7 +543,7 @@ namespace expo.Droid.Activities
                                             BarcodeFormat.EAN_8
                                         }
             };
-            var result = await scanner.Scan(myBarcode);
+            var result = await scanner.Scan(options);
 			if (result != null)
 			{
 				RunOnUiThread(() =>

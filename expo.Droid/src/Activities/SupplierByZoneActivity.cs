@@ -51,20 +51,20 @@ namespace expo.Droid.Activities
 			this.setupScreen().ConfigureAwait(false);
 		}
 
-		public int GetPixelFromDips(float pixels)
+		public int GetPixelFromDips(float dips)
 		{
 			// Get the screen's density scale
 			float scale = Resources.DisplayMetrics.Density;
 
 			// Convert the dps to pixels, based on density scale
-			return (int)(pixels * scale + 0.5f);
+			return (int)(dips * scale + 0.5f);
 		}
 
 		private async System.Threading.Tasks.Task setupScreen()
 		{
-			ProgressDialog Dialog = new ProgressDialog(this);
+			ProgressDialog dialog = new ProgressDialog(this);
 
-            this.setActivityIndicator(true, Dialog);
+            this.setActivityIndicator(true, dialog);
 			await System.Threading.Tasks.Task.Run(async () =>
 			{
 				try
@@ -78,7 +78,7 @@ namespace expo.Droid.Activities
 				}
 				finally
 				{
-					this.RunOnUiThread(() => this.setActivityIndicator(false, Dialog));
+					this.RunOnUiThread(() => this.setActivityIndicator(false, dialog));
 				}
 			});
 		}

@@ -74,7 +74,7 @@ namespace expo.Droid.Activities
             mr = (TextView)FindViewById(Resource.Id.mr);
             sz = (TextView)FindViewById(Resource.Id.sz);
 
-            af.Click += Az_Click;
+            af.Click += Af_Click;
             gl.Click += Gl_Click;
             mr.Click += Mr_Click;
             sz.Click += Sz_Click;
@@ -112,7 +112,7 @@ namespace expo.Droid.Activities
             buttonGLClicked();
         }
 
-        private void Az_Click(object sender, EventArgs e)
+        private void Af_Click(object sender, EventArgs e)
         {
             buttonAFClicked();
         }            

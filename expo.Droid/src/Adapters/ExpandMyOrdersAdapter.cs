@@ -67,7 +67,7 @@ namespace expo.Droid.Adapters
         private void populateDetails(View view, int groupPosition, int childPosition, bool isLastChild)
         {
 
-            Button _btnEdit = (Button)view.FindViewById(Resource.Id.btnEdit);
+            Button btnEdit = (Button)view.FindViewById(Resource.Id.btnEdit);
             TextView txtTraderName = (TextView)view.FindViewById(Resource.Id.txtTradeName);
             TextView txtQuantity = (TextView)view.FindViewById(Resource.Id.txtQuantity);
             TextView txtFree = (TextView)view.FindViewById(Resource.Id.txtFree);
@@ -75,16 +75,16 @@ namespace expo.Droid.Adapters
 
             int traderId = _context.traders[groupPosition];
 
-            var listSupplier = _context.filteredLines.Where(ln => ln.TraderID == traderId).ToList();
+            var traderLines = _context.filteredLines.Where(ln => ln.TraderID == traderId).ToList();
             if (isLastChild)
             {
                 // Removing first keeps a recycled view at exactly one handler, so a tap calls
                 // itemChanged once.
-                _btnEdit.Click -= EditButton_Click;
-                _btnEdit.Click += EditButton_Click;
-                _btnEdit.Visibility = ViewStates.Visible;
-                _btnEdit.SetBackgroundResource(Resource.Drawable.btn);
-                _btnEdit.SetTextColor(Color.White);
+                btnEdit.Click -= EditButton_Click;
+                btnEdit.Click += EditButton_Click;
+                btnEdit.Visibility = ViewStates.Visible;
+                btnEdit.SetBackgroundResource(Resource.Drawable.btn);
+                btnEdit.SetTextColor(Color.White);
 
                 // The rule is added to the shared layout params and never removed, so a recycled
                 // total row keeps the LeftOf rule when it is reused as a product row.
@@ -94,21 +94,21 @@ namespace expo.Droid.Adapters
 
                 // First() throws if the trader has no filtered lines, so every entry in traders
                 // must have at least one matching line.
-                txtTraderName.Text = "Total " + listSupplier.First().TraderName + ":";
+                txtTraderName.Text = "Total " + traderLines.First().TraderName + ":";
                 // Prices use two decimals, e.g. lines of 2.5 and 3.25 show as 5.75.
-                txtTotalPrice.Text = String.Format("{0:0.00}", listSupplier.Sum(ln => ln.TotalPrice));
-                txtFree.Text = listSupplier.Sum(ln => ln.QuantityFree).ToString();
-                txtQuantity.Text = listSupplier.Sum(ln => ln.Quantity).ToString();
+                txtTotalPrice.Text = String.Format("{0:0.00}", traderLines.Sum(ln => ln.TotalPrice));
+                txtFree.Text = traderLines.Sum(ln => ln.QuantityFree).ToString();
+                txtQuantity.Text = traderLines.Sum(ln => ln.Quantity).ToString();
                 // The tag holds the trader's first line only; the edit handler reads the trader
                 // from it rather than from the clicked row.
-                _btnEdit.Tag = listSupplier.First().ToJavaObject();
+                btnEdit.Tag = traderLines.First().ToJavaObject();
             }
             else
             {
-                _btnEdit.Visibility = ViewStates.Invisible;
+                btnEdit.Visibility = ViewStates.Invisible;
                 // Safe only for child positions below the line count; the last position is always
                 // taken by the total branch above.
-                OrderProductTotal line = listSupplier[childPosition];
+                OrderProductTotal line = traderLines[childPosition];
                 txtTraderName.Text = line.ProductText;
                 txtTotalPrice.Text = String.Format("{0:0.00}", line.TotalPrice);
                 txtFree.Text = line.QuantityFree.ToString();
@@ -163,13 +163,13 @@ namespace expo.Droid.Adapters
             TextView txtQuantity = view.FindViewById<TextView>(Resource.Id.txtQuantity);
             TextView txtFree = view.FindViewById<TextView>(Resource.Id.txtFree);
             int traderid = _context.traders[groupPosition];
-            List<OrderProductTotal> lstSupplier = _context.filteredLines.Where(ln => ln.TraderID == traderid).ToList();
+            List<OrderProductTotal> traderLines = _context.filteredLines.Where(ln => ln.TraderID == traderid).ToList();
             // Same precondition as the total row: each trader needs at least one filtered line or
             // First() throws.
-            txtTraderName.Text = lstSupplier.First().TraderName;
-            txtTotal.Text = String.Format("{0:0.00}", lstSupplier.Sum(ln => ln.TotalPrice));
-            txtQuantity.Text = lstSupplier.Sum(ln => ln.Quantity).ToString();
-            txtFree.Text = lstSupplier.Sum(ln => ln.QuantityFree).ToString();
+            txtTraderName.Text = traderLines.First().TraderName;
+            txtTotal.Text = String.Format("{0:0.00}", traderLines.Sum(ln => ln.TotalPrice));
+            txtQuantity.Text = traderLines.Sum(ln => ln.Quantity).ToString();
+            txtFree.Text = traderLines.Sum(ln => ln.QuantityFree).ToString();
 
             // The arrow shows the current state: up when open, down when closed.
             if (isExpanded)

@@ -140,9 +140,9 @@ namespace expo.Droid.Adapters {
 
             var line = text.Tag.ToNetObject<OrderLine> ();
 
-            var orderView = new Intent(this._context, typeof(OrderLineQtyActivity));
-            orderView.PutExtra("LINE", JsonConvert.SerializeObject(line));
-            this._context.StartActivityForResult(orderView, 1);
+            var intent = new Intent(this._context, typeof(OrderLineQtyActivity));
+            intent.PutExtra("LINE", JsonConvert.SerializeObject(line));
+            this._context.StartActivityForResult(intent, 1);
         }
 
 

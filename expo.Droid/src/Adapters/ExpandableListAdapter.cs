@@ -125,7 +125,7 @@ namespace expo.Droid.Adapters
 
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)
         {
-            var lblListHeader = getHeader(groupPosition);
+            var zone = getHeader(groupPosition);
             if (convertView == null)
                 convertView = _context.LayoutInflater.Inflate(Resource.Layout.OrderHeaderLayout, null);
 
@@ -134,9 +134,9 @@ namespace expo.Droid.Adapters
             LinearLayout bar = (LinearLayout)convertView.FindViewById(Resource.Id.barLayout);
             ImageView img = (ImageView)convertView.FindViewById(Resource.Id.imageView);
 
-            headerTitle.Text = lblListHeader.Header;
-            subTitle.Text = lblListHeader.SubHeader;
-            bar.SetBackgroundColor(Color.ParseColor(lblListHeader.Color));
+            headerTitle.Text = zone.Header;
+            subTitle.Text = zone.SubHeader;
+            bar.SetBackgroundColor(Color.ParseColor(zone.Color));
 
             if (isExpanded)
                 img.SetImageResource(Resource.Drawable.Up);

@@ -40,9 +40,9 @@ namespace expo.Droid.Helpers
         {
             if (syncService == null)
             {
-                var messageService = ServiceContainer.Current.Resolve<IOnlineService>();
+                var onlineService = ServiceContainer.Current.Resolve<IOnlineService>();
                 var store = ServiceContainer.Current.Resolve<IStorageService>();
-                syncService = new BackgroundService(store, messageService);
+                syncService = new BackgroundService(store, onlineService);
                 syncService.Start(3000);
             }
         }

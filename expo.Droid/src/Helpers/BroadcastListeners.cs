@@ -35,9 +35,9 @@ namespace expo.Droid.Helpers
                         onClick?.Invoke();
                     });
 
-                    var toast = alert.Create();
-                    toast.Window.SetType(Android.Views.WindowManagerTypes.SystemAlert);
-                    toast.Show();
+                    var dialog = alert.Create();
+                    dialog.Window.SetType(Android.Views.WindowManagerTypes.SystemAlert);
+                    dialog.Show();
                 }, null);
         }
 

@@ -16,10 +16,10 @@ namespace expo.Utility
         /// </summary>
         public static TimeSpan TimeRemaining(DateTime cutoff)
         {
-            var tt = cutoff - DateTime.Now;
-            if (tt.TotalSeconds < 0)
-                tt = new TimeSpan();
-            return tt;
+            var remaining = cutoff - DateTime.Now;
+            if (remaining.TotalSeconds < 0)
+                remaining = new TimeSpan();
+            return remaining;
         }
         /// <summary>
         /// Starts App Center analytics and crash reporting and registers the shared order support.
