@@ -33,7 +33,7 @@ namespace expo.Droid.Helpers
 
 
         /// <summary>
-        /// The Start argument is 3000, most likely milliseconds. RegisterServices must have run
+        /// The sync runs every 3000 ms. RegisterServices must have run
         /// first or the resolves fail.
         /// </summary>
         public static void StartSync()
